@@ -46,9 +46,8 @@ namespace SharedKernel.Global_Net
         {
             try
             {
-                var serverName = dbServer;
-                return connectionProvider?.ToUpper() == "SQLNCLI11" ? BuildProviderConnectionString(serverName, dbName, false)
-                    : BuildSqlConnectionString(serverName, dbName, false);
+                return connectionProvider?.ToUpper() == "SQLNCLI11" ? BuildProviderConnectionString(dbServer, dbName, false)
+                    : BuildSqlConnectionString(dbServer, dbName, false);
             }
             catch
             {
